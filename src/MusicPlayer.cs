@@ -52,8 +52,8 @@ public class MusicPlayer : MonoBehaviour
     private void AssignAndStartMusic()
     {
         stopped = false;
-        // Only assigns the clip; with playOnAwake set on the AudioSource, Update starts playback
-        // on the next frame because isPlaying is false.
+        // Only assigns the clip; Update starts playback on the next frame because isPlaying is
+        // false, except for a lone clip, which is started here.
         currentTrackIndex = Random.Range(0, musicClips.Length);
         musicSource.clip = musicClips[currentTrackIndex];
         if (musicClips.Length == 1)
@@ -61,6 +61,7 @@ public class MusicPlayer : MonoBehaviour
             // A lone clip loops natively, and Update stops choosing tracks.
             onlyOneTrack = true;
             musicSource.loop = true;
+            musicSource.Play();
         }
         else
         {

@@ -461,13 +461,13 @@ public class TriviaRacetrackController : MonoBehaviour {
         //see if we should say something about special animals in the title first. there could be more than 1 special animal
         bool anythingSaid = false;
         for (int i = 0; i < triviaPlayerData.Count; i++) {
-            // Only the first player whose iconIndex is below 8 gets a special intro. That player's
-            // intro timing is looked up by position in the player list, not by icon.
+            // Only the first player whose iconIndex is below 8 gets a special intro. Its clip and
+            // its highlight timing are both looked up by icon.
             if (triviaPlayerData[i].iconIndex < 8) {
                 audioSource.clip = specialIntroAnimalIcons[triviaPlayerData[i].iconIndex];
                 // The highlight is scheduled with Invoke, so CancelInvoke in SkipIntroOrStartGame
                 // and FailsafeActivated can drop it.
-                Invoke("HighlightSpecialAnimal", specialAnimalIntroTimings[i]);
+                Invoke("HighlightSpecialAnimal", specialAnimalIntroTimings[triviaPlayerData[i].iconIndex]);
                 anythingSaid = true;
                 break;
             }
