@@ -52,6 +52,7 @@ namespace UnityEngine
         /// </summary>
         public static void Play(string scene = null)
         {
+            Time.time = 0f;
             Engine.invokes.Clear();
             Engine.coroutines.Clear();
             Engine.toDestroy.Clear();
