@@ -52,8 +52,8 @@ public class MusicPlayer : MonoBehaviour
     private void AssignAndStartMusic()
     {
         stopped = false;
-        // Only assigns the clip; Update starts playback on the next frame because isPlaying is
-        // false, except for a lone clip, which is started here.
+        // Assigns the clip; Update starts playback on the next frame because isPlaying is false.
+        // Update skips a lone clip, so that one is started here.
         currentTrackIndex = Random.Range(0, musicClips.Length);
         musicSource.clip = musicClips[currentTrackIndex];
         if (musicClips.Length == 1)
