@@ -63,8 +63,8 @@ public static class Scenes
     {
         Make<SecretData>("SecretData");
         Make<TotalPlayerWinsController>("TotalPlayerWinsController");
-        Camera camera = Make<Camera>("Main Camera", null, 0.51f);
-        camera.transform.localPosition += new Vector3(0f, 0f, -10f);
+        Camera camera = Make<Camera>("Main Camera");
+        camera.transform.localPosition = new Vector3(0.51f, 0f, -10f);
         camera.transform.localRotation = Quaternion.Euler(-15f, 0f, 0f);
         GenericLerp cameraLerp = camera.gameObject.AddComponent<GenericLerp>();
         cameraLerp.lerpRot = true;
@@ -87,8 +87,8 @@ public static class Scenes
     {
         Make<UnityMainThreadDispatcher>("Dispatcher");
         Make<SocketTriviaRacetrack>("Socket");
-        Camera camera = Make<Camera>("Main Camera", null, 0f, 1f);
-        camera.transform.localPosition += new Vector3(0f, 0f, -10f);
+        Camera camera = Make<Camera>("Main Camera");
+        camera.transform.localPosition = new Vector3(0f, 1f, -10f);
         GenericLerp cameraLerp = camera.gameObject.AddComponent<GenericLerp>();
         cameraLerp.lerpPos = true;
         cameraLerp.endPos = new Vector3(0f, 0f, -10f);

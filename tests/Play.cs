@@ -62,10 +62,6 @@ public static class Play
     }
 
     /// <summary>
-    /// The title screen, then the menu's button into the racetrack, once the server has been checked;
-    /// settings may be changed on the way.
-    /// </summary>
-    /// <summary>
     /// Plays the scene afresh, once what the last test's game sent has all reached the server.
     /// </summary>
     public static void Fresh(string scene = null)
@@ -84,6 +80,10 @@ public static class Play
         }
     }
 
+    /// <summary>
+    /// The title screen, then the menu's button into the racetrack, once the server has been checked;
+    /// settings may be changed on the way.
+    /// </summary>
     public static TriviaRacetrackController Racetrack(Action<SecretData.GameData> change = null)
     {
         Fresh();

@@ -188,7 +188,7 @@ public class RacetrackTests
         }
         for (int q = 0; q < 4; q++)
         {
-            int right = q == 0 ? Voting(0) : Voting(q, Watch);
+            int right = Voting(q, Watch);
             Answer("Ann", right);
             Answer("Bob", Wrong(right));
             Until(() => Game.answerCorrectIcons[right].activeSelf);
@@ -203,7 +203,7 @@ public class RacetrackTests
                 Assert.Equal("Score: 9", Game.triviaPlayerData[0].scoreGameobject.GetComponent<triviaScorePlayerData>().streakText.text);
             }
         }
-        Until(() => Game.rankingPedestalGameobject.activeSelf, 0.05f);
+        Until(() => Game.rankingPedestalGameobject.activeSelf);
         Assert.Equal(new[] { 2 }, scoresAfter);
     }
 

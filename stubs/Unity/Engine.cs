@@ -111,6 +111,20 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>
+        /// Calls the method on every script that is enabled on an active object.
+        /// </summary>
+        internal static void Message(string method)
+        {
+            foreach (MonoBehaviour m in scripts.ToArray())
+            {
+                if (m.Live)
+                {
+                    Call(m, method);
+                }
+            }
+        }
+
         internal static void Frame(float deltaTime)
         {
             frame++;
@@ -126,13 +140,7 @@ namespace UnityEngine
                     Call(m, "Start");
                 }
             }
-            foreach (MonoBehaviour m in scripts.ToArray())
-            {
-                if (m.Live)
-                {
-                    Call(m, "Update");
-                }
-            }
+            Message("Update");
             foreach (var due in invokes.Where(i => i.at <= Time.time).OrderBy(i => i.at).ToList())
             {
                 if (invokes.Remove(due) && due.script)
@@ -145,13 +153,7 @@ namespace UnityEngine
                 c.Step();
             }
             GUI.labels.Clear();
-            foreach (MonoBehaviour m in scripts.ToArray())
-            {
-                if (m.Live)
-                {
-                    Call(m, "OnGUI");
-                }
-            }
+            Message("OnGUI");
             foreach (Object o in toDestroy.ToArray())
             {
                 if (o is GameObject go)

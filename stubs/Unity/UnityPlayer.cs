@@ -87,10 +87,7 @@ namespace UnityEngine
                 {
                     if (line == "quit")
                     {
-                        foreach (MonoBehaviour m in Engine.scripts.ToArray())
-                        {
-                            Engine.Call(m, "OnApplicationQuit");
-                        }
+                        Engine.Message("OnApplicationQuit");
                         return;
                     }
                     Command(line);
