@@ -128,12 +128,18 @@ public class GenericLerp : MonoBehaviour
     }
 
     /// <summary>
-    /// Moves position only, starting from wherever the object is now, and does not touch the stored
-    /// start rotation or scale.
+    /// Moves position only, starting from wherever the object is now; the start rotation and scale,
+    /// and the end rotation, are taken only if no lerp has taken them yet.
     /// </summary>
     public void StartLerp(Vector3 target)
     {
-        startSet = true;
+        if (!startSet)
+        {
+            qStartRot = base.transform.localRotation;
+            startScale = base.transform.localScale;
+            qEndRot = Quaternion.Euler(endRot);
+            startSet = true;
+        }
         timer = 0f;
         startPos = base.transform.localPosition;
         endPos = target;

@@ -126,4 +126,15 @@ public class SocketTriviaRacetrack : MonoBehaviour
             webSocket.Close();
         }
     }
+
+    /// <summary>
+    /// Closes the socket when the scene is left, so no more messages reach the gone controller.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (webSocket != null && webSocket.ReadyState == WebSocketState.Open)
+        {
+            webSocket.Close();
+        }
+    }
 }

@@ -87,6 +87,15 @@ public class TestCommunication : MonoBehaviour
             webSocket.Close();
         }
     }
+
+    void OnDestroy()
+    {
+        // Closes the socket when the scene is left, so no message reaches the gone text.
+        if (webSocket != null && webSocket.ReadyState == WebSocketState.Open)
+        {
+            webSocket.Close();
+        }
+    }
     void StartOfLoop()
     {
         messageOnScreen.text = "Waiting for message from device";

@@ -12,8 +12,8 @@ public class TotalPlayerWinsController : MonoBehaviour
 
     private void Awake()
     {
-        // Persists so the win tally outlives scene changes; the duplicate copy is destroyed but
-        // still subscribes below.
+        // Persists so the win tally outlives scene changes; the duplicate copy is destroyed, and
+        // OnDestroy takes back its subscription below.
         Object.DontDestroyOnLoad(this);
         if (Instance == null)
         {
@@ -29,12 +29,17 @@ public class TotalPlayerWinsController : MonoBehaviour
 
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        // The destroyed duplicate's handler stays subscribed, and this check keeps it from
+        // A duplicate is still subscribed for the load that made it, and this check keeps it from
         // redrawing.
         if (Instance == this || Instance == null)
         {
             DisplayDetailsOnTitle();
         }
+    }
+
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
     }
 
     public void AddOrUpdatePlayerScore(string key)

@@ -37,6 +37,7 @@ public class TriviaRacetrackController : MonoBehaviour {
     [Header("Player Data Stuff")]
     public bool isAcceptingNewPlayers = true;
     public List<Sprite> allIcons;
+    private List<Sprite> allIconsAtStart;
     public List<TriviaPlayerData> triviaPlayerData;
     [Serializable]
     public class TriviaPlayerData {
@@ -174,6 +175,7 @@ public class TriviaRacetrackController : MonoBehaviour {
 
     void Awake() {
         Instance = this;
+        allIconsAtStart = new List<Sprite>(allIcons);
         triviaPlayerData = new List<TriviaPlayerData>();
         audioWaitingState = AudioWaitingStates.None;
     }
@@ -324,10 +326,10 @@ public class TriviaRacetrackController : MonoBehaviour {
 
             //title pref setup
             tempData.titleGameobject = Instantiate(animalIconPref, new Vector3(-500f, -500f), Quaternion.identity);
-            // iconIndex is the position in allIcons at the moment of picking. The icon is then
-            // removed, so no two players share an icon.
+            // iconIndex is the icon's position in the full list, so it names the same animal after
+            // picked icons are removed from allIcons; the removal keeps two players from sharing one.
             int num = Random.Range(0, allIcons.Count);
-            tempData.iconIndex = num;
+            tempData.iconIndex = allIconsAtStart.IndexOf(allIcons[num]);
             tempData.titleGameobject.GetComponent<SpriteRenderer>().sprite = allIcons[num];
             tempData.titleGameobject.GetComponentInChildren<TextMeshPro>().text = name;
 
@@ -803,7 +805,8 @@ public class TriviaRacetrackController : MonoBehaviour {
         // lerpAmount below equals score / highScore. With scores 6 and 3, the sum is 9 and the
         // leader gets 6/9 * 9/6 = 1, reaching the center point, while the other player gets 0.5.
         scaleX = highScore * 1f / sumOfScores;
-        // When every score is 0, the division is 0/0 and gives NaN. This check replaces it with 1.
+        // When every score is 0, the division is 0/0 and gives NaN. This check replaces it with 1,
+        // and every marker below stays at the top left.
         if (scaleX == 0 || float.IsNaN(scaleX)) {
             scaleX = 1f;
         }
@@ -811,7 +814,7 @@ public class TriviaRacetrackController : MonoBehaviour {
         extraSpeedup = 1 / scaleX;
 
         for (int i = 0; i < triviaPlayerData.Count; i++) {
-            float lerpAmount = triviaPlayerData[i].score * 1.0f / sumOfScores * extraSpeedup;
+            float lerpAmount = sumOfScores == 0 ? 0f : triviaPlayerData[i].score * 1.0f / sumOfScores * extraSpeedup;
             triviaPlayerData[i].scoreGameobject.GetComponent<triviaScorePlayerData>().genericLerp.StartLerp(new Vector3(Mathf.Lerp(scoreTrackTopLeft.position.x, scoreTrackCenterPoint.position.x, lerpAmount), triviaPlayerData[i].scoreGameobject.transform.position.y, 0));
         }
 

@@ -120,6 +120,8 @@ public class HelperTests
         lerp.StartLerp(new Vector3(5f, 5f));
         Seconds(0.6f);
         Assert.Equal(new Vector3(1f, 1f), lerp.transform.localPosition);
+        lerp.ResetToStart();
+        Assert.Equal(Vector3.one, lerp.transform.localScale);
     }
 
     [Fact]

@@ -47,6 +47,9 @@ public class RacetrackTests
         Assert.Equal(Game.titleValidColor, Game.titleParticipantText.color);
         Until(() => Sent("unity_confirmation_login;Bob;TriviaRacetrack;False").Count == 1);
         Assert.Single(Sent("unity_confirmation_login;Ann;TriviaRacetrack;True"));
+        Join("Dee", "Eve", "Fay", "Gus");
+        // The scene's icons are "animal 1" to "animal 20", and iconIndex keeps naming the player's one.
+        Assert.All(Game.triviaPlayerData, p => Assert.Equal("animal " + (p.iconIndex + 1), p.titleGameobject.GetComponent<SpriteRenderer>().sprite.name));
 
         Server.Send("phone_00_login;Ann");
         Until(() => Sent("unity_error;Ann;duplicate_name").Count == 1);
@@ -55,7 +58,7 @@ public class RacetrackTests
         Server.Send("phone_00_login;Cy");
         Until(() => Sent("unity_error;Cy;no_new_players").Count == 1);
         Assert.Single(Sent("unity_confirmation_login;Ann;TriviaRacetrack;False"));
-        Assert.Equal(2, Game.triviaPlayerData.Count);
+        Assert.Equal(6, Game.triviaPlayerData.Count);
     }
 
     [Fact]
@@ -175,7 +178,7 @@ public class RacetrackTests
         Racetrack(data =>
         {
             data.TriviaRacetrack.Data.TotalQuestions = 4;
-            data.TriviaRacetrack.Data.ShowScoresEveryXQuestions = 2;
+            data.TriviaRacetrack.Data.ShowScoresEveryXQuestions = 1;
         });
         Start("Ann", "Bob");
         var scoresAfter = new System.Collections.Generic.HashSet<int>();
@@ -189,22 +192,23 @@ public class RacetrackTests
         for (int q = 0; q < 4; q++)
         {
             int right = Voting(q, Watch);
-            Answer("Ann", right);
+            Answer("Ann", q < 2 ? Wrong(right) : right);
             Answer("Bob", Wrong(right));
             Until(() => Game.answerCorrectIcons[right].activeSelf);
             Assert.Equal(Vector3.one * 1.2f, Game.answerLerps[right].rectTransform.localScale);
             Assert.Equal(Vector3.one * 0.3f, Game.answerLerps[Wrong(right)].rectTransform.localScale);
-            if (q == 2)
+            if (q == 1 || q == 2)
             {
+                // After question 1 every score is still zero, and both markers stay at the start.
                 Until(() => Game.scoreCanvas.activeSelf);
                 Seconds(3f);
-                Assert.Equal(Game.scoreTrackCenterPoint.position.x, Game.triviaPlayerData[0].scoreGameobject.transform.position.x, 3);
+                Assert.Equal(q == 2 ? Game.scoreTrackCenterPoint.position.x : Game.scoreTrackTopLeft.position.x, Game.triviaPlayerData[0].scoreGameobject.transform.position.x, 3);
                 Assert.Equal(Game.scoreTrackTopLeft.position.x, Game.triviaPlayerData[1].scoreGameobject.transform.position.x, 3);
-                Assert.Equal("Score: 9", Game.triviaPlayerData[0].scoreGameobject.GetComponent<triviaScorePlayerData>().streakText.text);
+                Assert.Equal("Score: " + (q == 2 ? 2 : 0), Game.triviaPlayerData[0].scoreGameobject.GetComponent<triviaScorePlayerData>().streakText.text);
             }
         }
         Until(() => Game.rankingPedestalGameobject.activeSelf);
-        Assert.Equal(new[] { 2 }, scoresAfter);
+        Assert.Equal(new[] { 1, 2 }, scoresAfter);
     }
 
     [Fact]
@@ -321,7 +325,9 @@ public class RacetrackTests
         Assert.Equal("jack-TriviaRacetrack", SceneManager.GetActiveScene().name);
         Assert.Empty(Game.triviaPlayerData);
 
+        SocketTriviaRacetrack socket = SocketTriviaRacetrack.Instance;
         Game.BackToMainMenu();
         Until(() => SceneManager.GetActiveScene().buildIndex == 0 && Sent("unity_01_stop_generate_questions").Count == 1);
+        Assert.Equal(WebSocketSharp.WebSocketState.Closed, socket.webSocket.ReadyState);
     }
 }

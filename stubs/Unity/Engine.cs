@@ -179,6 +179,10 @@ namespace UnityEngine
         {
             foreach (GameObject g in Tree(go).ToList())
             {
+                foreach (MonoBehaviour m in g.components.OfType<MonoBehaviour>().Where(m => m.awoken))
+                {
+                    Call(m, "OnDestroy");
+                }
                 g.destroyed = true;
                 objects.Remove(g);
             }
