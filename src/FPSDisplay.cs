@@ -17,18 +17,18 @@ public class FPSDisplay : MonoBehaviour
     {
         int width = Screen.width;
         int height = Screen.height;
-        GUIStyle gUIStyle = new GUIStyle();
+        GUIStyle style = new GUIStyle();
         Rect position = new Rect(0f, 0f, width, height * 4 / 100);
-        gUIStyle.alignment = TextAnchor.UpperLeft;
+        style.alignment = TextAnchor.UpperLeft;
         // Font size scales with screen height; at 1080 pixels tall and the default 160, the size
         // is 1080 * 4 / 160 = 27.
-        gUIStyle.fontSize = height * 4 / fontSizeScaler;
-        gUIStyle.normal.textColor = new Color(0f, 0f, 0.5f, 1f);
-        float num = deltaTime * 1000f;
+        style.fontSize = height * 4 / fontSizeScaler;
+        style.normal.textColor = new Color(0f, 0f, 0.5f, 1f);
+        float msec = deltaTime * 1000f;
         // Stays zero until the first Update runs, so the very first label can divide by zero and
         // show infinity.
-        float num2 = 1f / deltaTime;
-        string text = $"{num:0.0} ms ({num2:0.} fps)";
-        GUI.Label(position, text, gUIStyle);
+        float fps = 1f / deltaTime;
+        string text = $"{msec:0.0} ms ({fps:0.} fps)";
+        GUI.Label(position, text, style);
     }
 }

@@ -33,18 +33,18 @@ public class MusicPlayer : MonoBehaviour
         if (!musicSource.isPlaying)
         {
             // Picks the next track only when the current one has finished playing.
-            int num = Random.Range(0, musicClips.Length);
+            int nextTrackIndex = Random.Range(0, musicClips.Length);
             if (!allowSongRepeats)
             {
                 // With repeats disallowed this redraws until it differs; it ends only because the
                 // single-track case returns early above.
-                while (num == currentTrackIndex)
+                while (nextTrackIndex == currentTrackIndex)
                 {
-                    num = Random.Range(0, musicClips.Length);
+                    nextTrackIndex = Random.Range(0, musicClips.Length);
                 }
             }
-            currentTrackIndex = num;
-            musicSource.clip = musicClips[num];
+            currentTrackIndex = nextTrackIndex;
+            musicSource.clip = musicClips[nextTrackIndex];
             musicSource.Play();
         }
     }

@@ -81,12 +81,12 @@ public class SecretData : MonoBehaviour
     public static string GetLocalIPAddress()
     {
         IPAddress[] addressList = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
-        foreach (IPAddress iPAddress in addressList)
+        foreach (IPAddress address in addressList)
         {
             // Returns the first IPv4 address only; IPv6 entries are skipped.
-            if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
+            if (address.AddressFamily == AddressFamily.InterNetwork)
             {
-                return iPAddress.ToString();
+                return address.ToString();
             }
         }
         // This text then becomes the server address and yields an invalid websocket URL.

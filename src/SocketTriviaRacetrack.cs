@@ -25,8 +25,8 @@ public class SocketTriviaRacetrack : MonoBehaviour
         // Last Awake wins; there is no duplicate check as in SecretData.
         Instance = this;
         // Depends on SecretData having run Awake first, or Instance is null here.
-        string text = SecretData.Instance.AllData.ServerSettings.Data.Address + ":" + SecretData.Instance.AllData.ServerSettings.Data.Port;
-        string url = "ws://" + text + "/websocket";
+        string address = SecretData.Instance.AllData.ServerSettings.Data.Address + ":" + SecretData.Instance.AllData.ServerSettings.Data.Port;
+        string url = "ws://" + address + "/websocket";
         webSocket = new WebSocket(url);
         webSocket.OnOpen += OnWebSocketOpen;
         webSocket.OnMessage += OnWebSocketMessage;

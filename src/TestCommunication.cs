@@ -20,9 +20,9 @@ public class TestCommunication : MonoBehaviour
     {
         string address = SecretData.Instance.AllData.ServerSettings.Data.Address + ":" + SecretData.Instance.AllData.ServerSettings.Data.Port;
 
-        var serverIP = "ws://" + address + "/websocket";
+        var url = "ws://" + address + "/websocket";
 
-        webSocket = new WebSocket(serverIP);
+        webSocket = new WebSocket(url);
         webSocket.OnOpen += OnWebSocketOpen;
         webSocket.OnMessage += OnWebSocketMessage;
         webSocket.OnError += OnWebSocketError;

@@ -88,9 +88,9 @@ public class TotalPlayerWinsController : MonoBehaviour
         }
         else
         {
-            Vector3 position2 = Camera.main.transform.position;
-            position2.x = 2f;
-            Camera.main.transform.position = position2;
+            Vector3 position = Camera.main.transform.position;
+            position.x = 2f;
+            Camera.main.transform.position = position;
         }
         GameObject.Find("GameRankDataText").GetComponent<TextMeshPro>().text = text;
     }

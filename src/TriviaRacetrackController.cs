@@ -328,14 +328,14 @@ public class TriviaRacetrackController : MonoBehaviour {
             tempData.titleGameobject = Instantiate(animalIconPref, new Vector3(-500f, -500f), Quaternion.identity);
             // iconIndex is the icon's position in the full list, so it names the same animal after
             // picked icons are removed from allIcons; the removal keeps two players from sharing one.
-            int num = Random.Range(0, allIcons.Count);
-            tempData.iconIndex = allIconsAtStart.IndexOf(allIcons[num]);
-            tempData.titleGameobject.GetComponent<SpriteRenderer>().sprite = allIcons[num];
+            int pickedIcon = Random.Range(0, allIcons.Count);
+            tempData.iconIndex = allIconsAtStart.IndexOf(allIcons[pickedIcon]);
+            tempData.titleGameobject.GetComponent<SpriteRenderer>().sprite = allIcons[pickedIcon];
             tempData.titleGameobject.GetComponentInChildren<TextMeshPro>().text = name;
 
             //score pref stuff
             tempData.scoreGameobject = Instantiate(scorePlayerPref, new Vector3(-500f , -500f), Quaternion.identity);
-            tempData.scoreGameobject.GetComponent<triviaScorePlayerData>().Init(allIcons[num], name);
+            tempData.scoreGameobject.GetComponent<triviaScorePlayerData>().Init(allIcons[pickedIcon], name);
 
             triviaPlayerData.Add(tempData);
             UpdateAllPlayersOnTitleGrid();
@@ -343,7 +343,7 @@ public class TriviaRacetrackController : MonoBehaviour {
             titleParticipantText.color = titleValidColor;
             titleParticipantText.text = string.Format(titleParticipantMessage, triviaPlayerData.Count);            
 
-            allIcons.RemoveAt(num);
+            allIcons.RemoveAt(pickedIcon);
 
             SocketTriviaRacetrack.Instance.webSocket.Send("unity_confirmation_login;" + name + ";TriviaRacetrack;" + (triviaPlayerData.Count == 1).ToString());
         } else {
