@@ -15,10 +15,8 @@ public class FPSDisplay : MonoBehaviour
 
     private void OnGUI()
     {
-        int width = Screen.width;
         int height = Screen.height;
         GUIStyle style = new GUIStyle();
-        Rect position = new Rect(0f, 0f, width, height * 4 / 100);
         style.alignment = TextAnchor.UpperLeft;
         // Font size scales with screen height; at 1080 pixels tall and the default 160, the size
         // is 1080 * 4 / 160 = 27.
@@ -28,7 +26,6 @@ public class FPSDisplay : MonoBehaviour
         // Stays zero until the first Update runs, so the very first label can divide by zero and
         // show infinity.
         float fps = 1f / deltaTime;
-        string text = $"{msec:0.0} ms ({fps:0.} fps)";
-        GUI.Label(position, text, style);
+        GUI.Label(new Rect(0f, 0f, Screen.width, height * 4 / 100), $"{msec:0.0} ms ({fps:0.} fps)", style);
     }
 }

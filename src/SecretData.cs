@@ -74,14 +74,12 @@ public class SecretData : MonoBehaviour
         }
         // Resolved relative to StreamingAssets, three folders up, and overrides any path from the
         // settings file.
-        string fullPath = Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, "../../../Jacksbox-Python-Data/piper/"));
-        AllData.ServerSettings.Data.PythonPiperExecutablePath = fullPath;
+        AllData.ServerSettings.Data.PythonPiperExecutablePath = Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, "../../../Jacksbox-Python-Data/piper/"));
     }
 
     public static string GetLocalIPAddress()
     {
-        IPAddress[] addressList = Dns.GetHostEntry(Dns.GetHostName()).AddressList;
-        foreach (IPAddress address in addressList)
+        foreach (IPAddress address in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
         {
             // Returns the first IPv4 address only; IPv6 entries are skipped.
             if (address.AddressFamily == AddressFamily.InterNetwork)

@@ -63,7 +63,7 @@ public class TotalPlayerWinsController : MonoBehaviour
         }
         // Highest wins first; players tied on wins keep insertion order because OrderByDescending
         // is stable.
-        var keyValuePairs = playerWinsDict.OrderByDescending((KeyValuePair<string, int> pair) => pair.Value);
+        var keyValuePairs = playerWinsDict.OrderByDescending(pair => pair.Value);
         string text = "";
 
         // Count and ElementAt re-run the sort each pass, which is quadratic but fine for a
