@@ -15,9 +15,8 @@ public class JackboxTitleController : MonoBehaviour
     {
         menuCanvasGameobject.SetActive(value: false);
         loadingTextObject.SetActive(value: false);
-        // -1 is SleepTimeout.NeverSleep, keeping the shared screen awake during long idle
-        // stretches.
-        Screen.sleepTimeout = -1;
+        // Keeps the shared screen awake during long idle stretches.
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
 
     private void Update()
