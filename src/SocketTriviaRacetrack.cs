@@ -128,13 +128,11 @@ public class SocketTriviaRacetrack : MonoBehaviour
     }
 
     /// <summary>
-    /// Closes the socket when the scene is left, so no more messages reach the gone controller.
+    /// Closes the socket as at quit when the scene is left, so no more messages reach the gone
+    /// controller.
     /// </summary>
     private void OnDestroy()
     {
-        if (webSocket != null && webSocket.ReadyState == WebSocketState.Open)
-        {
-            webSocket.Close();
-        }
+        OnApplicationQuit();
     }
 }

@@ -90,11 +90,8 @@ public class TestCommunication : MonoBehaviour
 
     void OnDestroy()
     {
-        // Closes the socket when the scene is left, so no message reaches the gone text.
-        if (webSocket != null && webSocket.ReadyState == WebSocketState.Open)
-        {
-            webSocket.Close();
-        }
+        // Closes the socket as at quit when the scene is left, so no message reaches the gone text.
+        OnApplicationQuit();
     }
     void StartOfLoop()
     {
